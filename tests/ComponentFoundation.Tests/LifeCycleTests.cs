@@ -1,0 +1,75 @@
+using System.Collections.Generic;
+using torneTec.Veos.Components.ComponentFoundation.Attributes;
+using torneTec.Veos.Components.ComponentFoundation.Base;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ComponentFoundation.Tests
+{
+    public interface IGreeter { }
+
+    public interface IClock { }
+
+    public class GreeterPart : IGreeter { }
+
+    public class ClockPart : IClock { }
+
+    public abstract class RecordingComponent : ComponentBase
+    {
+        public static readonly List<string> Log = new List<string>();
+
+        protected override void ConnectRequiredInternal() { }
+
+        protected override void CreateParts() { }
+
+        protected override void StartupCompletedImpl() => Log.Add("Started " + this.Name);
+
+        protected override void StartShutDownImpl() => Log.Add("ShutDown " + this.Name);
+    }
+
+    [MultiPortProvider(typeof(IGreeter))]
+    [MultiPortConsumer(typeof(IClock))]
+    public class Greeter : RecordingComponent
+    {
+        protected override void CreateParts() => this.CreateIncludedComponentPart<GreeterPart>();
+    }
+
+    [MultiPortProvider(typeof(IClock))]
+    public class Clock : RecordingComponent
+    {
+        protected override void CreateParts() => this.CreateIncludedComponentPart<ClockPart>();
+    }
+
+    [MultiPortConsumer(typeof(IGreeter))]
+    public class GreeterApp : VeosApplication
+    {
+        protected override void GetApplicationInternals(out byte mainModule, out ushort subModule, out string moduleName)
+        {
+            mainModule = 7;
+            subModule = 42;
+            moduleName = "Greeting";
+        }
+
+        protected override void StartupCompletedImpl() => RecordingComponent.Log.Add("Started " + this.Name);
+
+        protected override void StartShutDownImpl() => RecordingComponent.Log.Add("ShutDown " + this.Name);
+    }
+
+    public class LifeCycleTests
+    {
+        [Fact]
+        public void LaunchStartsProvidersBeforeConsumersAndHandsOutTheirParts()
+        {
+            RecordingComponent.Log.Clear();
+            var app = new GreeterApp();
+
+            app.Launch();
+            app.Launch();
+
+            Assert.Equal(new[] { "Started Clock", "Started Greeter", "Started GreeterApp" }, RecordingComponent.Log);
+            Assert.IsType<GreeterPart>(app.Container.GetProvidedComponentPart<IGreeter>());
+            app.Terminate();
+        }
+    }
+}
