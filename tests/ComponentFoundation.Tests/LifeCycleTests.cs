@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using torneTec.Veos.Components.ComponentFoundation.Enums;
+using torneTec.Veos.Components.ComponentFoundation.Exceptions;
 using torneTec.Veos.Components.ComponentFoundation.Attributes;
 using torneTec.Veos.Components.ComponentFoundation.Base;
 using Xunit;
@@ -56,6 +58,21 @@ namespace ComponentFoundation.Tests
         protected override void StartShutDownImpl() => RecordingComponent.Log.Add("ShutDown " + this.Name);
     }
 
+    public interface IRefuser { }
+
+    [MultiPortProvider(typeof(IRefuser))]
+    public class Refuser : RecordingComponent
+    {
+        protected override bool ShutDownRequestImpl() => false;
+    }
+
+    [MultiPortConsumer(typeof(IRefuser))]
+    public class RefusedApp : GreeterApp
+    {
+        protected override ComponentFoundationErrorHandlingBehavior ComponentContainerControlBehavior
+            => ComponentFoundationErrorHandlingBehavior.ThrowException;
+    }
+
     public class LifeCycleTests
     {
         [Fact]
@@ -70,6 +87,31 @@ namespace ComponentFoundation.Tests
             Assert.Equal(new[] { "Started Clock", "Started Greeter", "Started GreeterApp" }, RecordingComponent.Log);
             Assert.IsType<GreeterPart>(app.Container.GetProvidedComponentPart<IGreeter>());
             app.Terminate();
+        }
+
+        [Fact]
+        public void TerminateShutsConsumersDownBeforeTheirProviders()
+        {
+            var app = new GreeterApp();
+            app.Launch();
+            RecordingComponent.Log.Clear();
+
+            app.Terminate();
+
+            Assert.Equal(new[] { "ShutDown GreeterApp", "ShutDown Greeter", "ShutDown Clock" }, RecordingComponent.Log);
+        }
+
+        [Fact]
+        public void AComponentRefusingShutdownStopsItAndTheRefusalIsReported()
+        {
+            var app = new RefusedApp();
+            app.Launch();
+            RecordingComponent.Log.Clear();
+
+            var error = Assert.Throws<ComponentInstantiationErrorException>(() => app.Terminate());
+
+            Assert.Contains(error.Errors, text => text.Contains(typeof(ComponentTransitionRequestFailureException).FullName));
+            Assert.Empty(RecordingComponent.Log);
         }
     }
 }

@@ -453,11 +453,12 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
             // submitted during start-up are captured.
             this.HandleSpecialServicesBeforeStartup(actionComponentTree.OfType<ISpecialServiceComponent>().ToArray());
 
-            // Appends the requested phase for every component in the tree, in start-up order. For
+            // Appends the requested phase for every component in the tree of the requested
+            // transition: start-up order when starting, reverted when shutting down. For
             // ShutDown these are the only ShutDown markers, because the phase queue stops before
             // ShutDown. For other phases the duplicates are skipped during traversal, since the
             // component is already in that phase by then.
-            foreach (ComponentBase componentBase in currentComponentTree)
+            foreach (ComponentBase componentBase in actionComponentTree)
             {
                 transitionMarkers.Enqueue(
                     new Tuple<ComponentLifeCyclePhase, ComponentBase>(
