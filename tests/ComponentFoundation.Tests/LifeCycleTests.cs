@@ -66,11 +66,15 @@ namespace ComponentFoundation.Tests
         protected override bool ShutDownRequestImpl() => false;
     }
 
-    [MultiPortConsumer(typeof(IRefuser))]
-    public class RefusedApp : GreeterApp
+    public abstract class StrictApp : GreeterApp
     {
         protected override ComponentFoundationErrorHandlingBehavior ComponentContainerControlBehavior
             => ComponentFoundationErrorHandlingBehavior.ThrowException;
+    }
+
+    [MultiPortConsumer(typeof(IRefuser))]
+    public class RefusedApp : StrictApp
+    {
     }
 
     public class LifeCycleTests

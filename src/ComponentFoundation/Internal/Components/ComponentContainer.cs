@@ -665,7 +665,7 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
                         {
                             // Throwing and catching gives the reported exception a stack trace.
                             throw new VeosCoreException(
-                                "Unknown component to fetch: " + componentType.FullName);
+                                "Unknown component to fetch: " + requestedComponent.FullName);
                         }
                         catch (Exception e)
                         {
