@@ -1062,7 +1062,7 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
         private void SubmitBufferedMessages()
         {
             // The buffer is replayed only if it holds at least one item of type Message. Entries
-            // of other types stay queued until a later replay finds a Message.
+            // of other types are dropped by the reset that follows.
             if (this.bufferedMessages.Any(item => item.Item2 == VeosMessageType.Message))
             {
                 while (this.bufferedMessages.TryDequeue(out Tuple<IVeosBaseMessage, VeosMessageType> item))
@@ -1076,6 +1076,7 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
 
         private void ResetBufferedMessages()
         {
+            this.bufferedMessages.Clear();
         }
 
         private void StopMessageClient()
