@@ -85,7 +85,7 @@ namespace ComponentFoundation.Tests
         }
 
         [Fact]
-        public void ATransitionAfterAFailedLaunchStillReturns()
+        public async Task ATransitionAfterAFailedLaunchStillReturns()
         {
             var app = new FailingApp();
             app.Container.SetupLogFilePath(Directory.CreateTempSubdirectory().FullName);
@@ -93,8 +93,8 @@ namespace ComponentFoundation.Tests
 
             var fetch = Task.Run(() => app.GetSystemComponentInstance<ISystemPart>());
 
-            Assert.True(fetch.Wait(TimeSpan.FromSeconds(30)), "GetSystemComponentInstance never returned");
-            Assert.IsType<SystemPart>(fetch.Result);
+            Assert.Same(fetch, await Task.WhenAny(fetch, Task.Delay(TimeSpan.FromSeconds(30))));
+            Assert.IsType<SystemPart>(await fetch);
         }
 
         [Fact]

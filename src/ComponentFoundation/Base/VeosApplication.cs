@@ -98,9 +98,10 @@ namespace torneTec.Veos.Components.ComponentFoundation.Base
             get
             {
                 string[] commandLine = this.CommandLineArguments;
-                // True only when "-Embedding" is the sole argument, compared case-sensitively.
-                return commandLine.Length == 1 &&
-                       string.Equals(commandLine[0], "-Embedding", StringComparison.InvariantCulture);
+                // True only when "-Embedding" is the sole argument after the program's own path,
+                // compared case-sensitively.
+                return commandLine.Length == 2 &&
+                       string.Equals(commandLine[1], "-Embedding", StringComparison.InvariantCulture);
             }
         }
 
@@ -191,10 +192,11 @@ namespace torneTec.Veos.Components.ComponentFoundation.Base
                 this.TerminateInternal();
             }
 
-            // Only the file trace listener is removed again; the default listener added when
-            // tracing is off stays registered.
+            // Only the file trace listener is flushed, so what was traced reaches the file, and
+            // removed again; the default listener added when tracing is off stays registered.
             if (this.IsTraceEnabled && this.veosTraceListener.IsValueCreated)
             {
+                this.veosTraceListener.Value.Flush();
                 Trace.Listeners.Remove(this.veosTraceListener.Value);
             }
         }
