@@ -1,0 +1,4 @@
+namespace SeekerFixture
+{
+    public interface IWidget { }
+}
