@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using torneTec.Veos.Components.ComponentFoundation.Enums;
 using torneTec.Veos.Components.ComponentFoundation.Exceptions;
 using torneTec.Veos.Components.ComponentFoundation.Attributes;
@@ -109,6 +110,7 @@ namespace ComponentFoundation.Tests
         public void AComponentRefusingShutdownStopsItAndTheRefusalIsReported()
         {
             var app = new RefusedApp();
+            app.Container.SetupLogFilePath(Directory.CreateTempSubdirectory().FullName);
             app.Launch();
             RecordingComponent.Log.Clear();
 
