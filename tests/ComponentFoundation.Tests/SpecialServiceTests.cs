@@ -95,6 +95,7 @@ namespace ComponentFoundation.Tests
 
             Assert.Same(fetch, await Task.WhenAny(fetch, Task.Delay(TimeSpan.FromSeconds(30))));
             Assert.IsType<SystemPart>(await fetch);
+            app.Terminate();
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System.IO;
 using torneTec.Veos.Components.ComponentFoundation.Attributes;
 using torneTec.Veos.Components.ComponentFoundation.Base;
 using torneTec.Veos.Components.ComponentFoundation.Exceptions;
+using torneTec.Veos.Libraries.VeosCore.MessageHandling;
 using Xunit;
 
 namespace ComponentFoundation.Tests
@@ -17,7 +18,11 @@ namespace ComponentFoundation.Tests
 
         protected override void CreateParts() => this.CreateIncludedComponentPart<SystemPart>();
 
-        protected override void StartupCompletedImpl() => RecordingComponent.Log.Add("Started " + this.Name);
+        protected override void StartupCompletedImpl()
+        {
+            RecordingComponent.Log.Add("Started " + this.Name);
+            VeosMessageForwarder.Default.Submit(Chatter.Said);
+        }
 
         protected override void StartShutDownImpl() => RecordingComponent.Log.Add("ShutDown " + this.Name);
     }

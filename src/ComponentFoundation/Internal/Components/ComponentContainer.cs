@@ -479,6 +479,7 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
 
             if (!this.TraverseComponentGraph(requiredComponentLifeCyclePhase, transitionMarkers, ref result))
             {
+                this.StopMessageClient();
                 return false;
             }
 
@@ -1061,8 +1062,8 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
 
         private void SubmitBufferedMessages()
         {
-            // The buffer is replayed only if it holds at least one item of type Message. Entries
-            // of other types are dropped by the reset that follows.
+            // The buffer is replayed only if it holds at least one item of type Message; then every
+            // entry is replayed, whatever its type. Otherwise the reset that follows drops them all.
             if (this.bufferedMessages.Any(item => item.Item2 == VeosMessageType.Message))
             {
                 while (this.bufferedMessages.TryDequeue(out Tuple<IVeosBaseMessage, VeosMessageType> item))
