@@ -22,9 +22,15 @@ namespace ComponentFoundation.Tests
     {
         public static readonly List<string> Log = new List<string>();
 
-        protected override void ConnectRequiredInternal() { }
+        protected override void ConnectRequiredInternal() => Log.Add("ConnectRequired " + this.Name);
 
         protected override void CreateParts() { }
+
+        protected override void SetupParameters() => Log.Add("SetupParameters " + this.Name);
+
+        protected override void InitializeComponentsImpl() => Log.Add("Initialize " + this.Name);
+
+        protected override void PrepareToStartImpl() => Log.Add("Prepare " + this.Name);
 
         protected override void StartupCompletedImpl() => Log.Add("Started " + this.Name);
 
@@ -89,8 +95,18 @@ namespace ComponentFoundation.Tests
             app.Launch();
             app.Launch();
 
-            Assert.Equal(new[] { "Started Clock", "Started Greeter", "Started GreeterApp" }, RecordingComponent.Log);
+            Assert.Equal(
+                new[]
+                {
+                    "SetupParameters Clock", "Initialize Clock", "SetupParameters Greeter", "Initialize Greeter",
+                    "ConnectRequired Clock", "ConnectRequired Greeter", "Prepare Clock", "Prepare Greeter",
+                    "Started Clock", "Started Greeter", "Started GreeterApp"
+                },
+                RecordingComponent.Log);
             Assert.IsType<GreeterPart>(app.Container.GetProvidedComponentPart<IGreeter>());
+            var greeter = (Greeter)app.Container.GetExistingInstance<Greeter>();
+            Assert.Same(app, greeter.Application);
+            Assert.Same(app.Container, greeter.Container);
             app.Terminate();
         }
 
