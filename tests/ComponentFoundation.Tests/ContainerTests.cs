@@ -72,8 +72,9 @@ namespace ComponentFoundation.Tests
         {
             var parameters = new NamedParameters();
 
-            parameters.Name = null;
             Assert.Equal("unset", parameters.Name);
+            parameters.Name = null;
+            Assert.Equal("fallback", parameters.Name);
             parameters.Name = "given";
             Assert.Equal("given", parameters.Name);
             parameters.Name = null;

@@ -25,6 +25,15 @@ namespace ComponentFoundation.Tests
         protected override void StartupCompletedImpl() => VeosMessageForwarder.Default.Submit(Said);
     }
 
+    public interface IWarner { }
+
+    [MultiPortProvider(typeof(IWarner))]
+    public class Warner : RecordingComponent
+    {
+        /// <summary>Submits with a type other than Message, as a warning or an error has.</summary>
+        protected override void StartupCompletedImpl() => VeosMessageForwarder.Default.Submit(Chatter.Said, (VeosMessageType)1);
+    }
+
     [MultiPortProvider(typeof(IFailing))]
     public class Failing : RecordingComponent
     {
@@ -64,6 +73,11 @@ namespace ComponentFoundation.Tests
     {
     }
 
+    [MultiPortConsumer(typeof(IWarner))]
+    public class WarnedApp : GreeterApp
+    {
+    }
+
     [MultiPortConsumer(typeof(IFailing))]
     public class FailingApp : GreeterApp
     {
@@ -74,6 +88,7 @@ namespace ComponentFoundation.Tests
         [Theory]
         [InlineData(typeof(ChattyApp), 2)]
         [InlineData(typeof(ConsumedChattyApp), 1)]
+        [InlineData(typeof(WarnedApp), 2)]
         public void StartupMessagesAreSubmittedAgainOnlyWithoutAMessageConsumer(Type appType, int timesSeen)
         {
             var app = (VeosApplication)Activator.CreateInstance(appType);

@@ -31,8 +31,8 @@ namespace torneTec.Veos.Components.ComponentFoundation.Base
             where TType : class
         {
             // Assigning the same reference again is a no-op; a null value stores the default
-            // instead.
-            if (!ReferenceEquals(parameter, value))
+            // instead, also while the parameter is still unset.
+            if (parameter == null || !ReferenceEquals(parameter, value))
             {
                 parameter = value ?? defaultValue;
             }

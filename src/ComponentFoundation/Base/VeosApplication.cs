@@ -20,8 +20,8 @@ namespace torneTec.Veos.Components.ComponentFoundation.Base
     public abstract class VeosApplication : ControllingComponentBase, IApplication
     {
         /// <summary>
-        /// Static list that every constructed application adds itself to; instances are never
-        /// removed from it.
+        /// Static list that every constructed application adds itself to; Terminate removes it and
+        /// a later Launch adds it again.
         /// </summary>
         private static readonly IList<VeosApplication> Instances = new List<VeosApplication>();
         private readonly ApplicationProperties applicationProperties = ApplicationProperties.CreateNew();
@@ -164,9 +164,13 @@ namespace torneTec.Veos.Components.ComponentFoundation.Base
         /// </summary>
         public void Launch()
         {
-            // The listener is added on every Launch, even when launch itself is skipped because
-            // the application is already running.
-            Trace.Listeners.Add(this.veosTraceListener.Value);
+            // The listener is added once, even when Launch is called again while the application
+            // is running or after it was terminated.
+            if (!Trace.Listeners.Contains(this.veosTraceListener.Value))
+            {
+                Trace.Listeners.Add(this.veosTraceListener.Value);
+            }
+
             if (this.IsExclusiveOnStateTransitions)
             {
                 this.SynchronizedGlobally(this.LaunchInternal);
@@ -192,9 +196,9 @@ namespace torneTec.Veos.Components.ComponentFoundation.Base
                 this.TerminateInternal();
             }
 
-            // Only the file trace listener is flushed, so what was traced reaches the file, and
-            // removed again; the default listener added when tracing is off stays registered.
-            if (this.IsTraceEnabled && this.veosTraceListener.IsValueCreated)
+            // The trace listener is flushed, so what was traced reaches the file, and removed again,
+            // whether it is the file listener or the default one added when tracing is off.
+            if (this.veosTraceListener.IsValueCreated)
             {
                 this.veosTraceListener.Value.Flush();
                 Trace.Listeners.Remove(this.veosTraceListener.Value);
@@ -259,6 +263,11 @@ namespace torneTec.Veos.Components.ComponentFoundation.Base
         {
             if (this.launched == false)
             {
+                if (!Instances.Contains(this))
+                {
+                    Instances.Add(this);
+                }
+
                 // Launch does nothing when the container does not act as an IApplicationStarter,
                 // and launched stays false.
                 if (this.Container is IApplicationStarter starter)
@@ -331,6 +340,7 @@ namespace torneTec.Veos.Components.ComponentFoundation.Base
 
             this.Container.ReleaseAll();
             this.launched = false;
+            Instances.Remove(this);
         }
     }
 }

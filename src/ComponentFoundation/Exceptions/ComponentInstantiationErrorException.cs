@@ -86,6 +86,20 @@ namespace torneTec.Veos.Components.ComponentFoundation.Exceptions
         }
 
         /// <summary>
+        ///   Stores the <see cref="Errors"/> beside the exception's own data, where the serialization
+        ///   constructor reads them.
+        /// </summary>
+        /// <param name="info">The <see cref="SerializationInfo"/> that receives the serialized object data.</param>
+        /// <param name="context">The <see cref="StreamingContext"/> of the destination.</param>
+#pragma warning disable SYSLIB0051, CS0672 // the serialization constructor above reads what this writes
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue("Errors", this.Errors, typeof(string[]));
+        }
+#pragma warning restore SYSLIB0051, CS0672
+
+        /// <summary>
         ///   Gets the variables containing the errors that were reported while creating the bunch of components to configure.
         /// </summary>
         public string[] Errors { get; private set; }

@@ -427,8 +427,10 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
             }
 
             ComponentBase[] currentComponentTree = this.GetComponentTree(component).ToArray();
-            // The application is attached only on the first transition out of Created.
-            if (oldComponentLifeCyclePhase == ComponentLifeCyclePhase.Created)
+            // The application is attached only on the first transition out of Created towards
+            // start-up; a shutdown brings no application to attach.
+            if (oldComponentLifeCyclePhase == ComponentLifeCyclePhase.Created
+                && requiredComponentLifeCyclePhase != ComponentLifeCyclePhase.ShutDown)
             {
                 this.ConnectApplication(
                     connectedApplication,
@@ -1062,9 +1064,9 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
 
         private void SubmitBufferedMessages()
         {
-            // The buffer is replayed only if it holds at least one item of type Message; then every
-            // entry is replayed, whatever its type. Otherwise the reset that follows drops them all.
-            if (this.bufferedMessages.Any(item => item.Item2 == VeosMessageType.Message))
+            // Every buffered entry is replayed, whatever its type, so warnings and errors submitted
+            // during start-up are not lost.
+            if (this.bufferedMessages.Any())
             {
                 while (this.bufferedMessages.TryDequeue(out Tuple<IVeosBaseMessage, VeosMessageType> item))
                 {
