@@ -1066,12 +1066,9 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
         {
             // Every buffered entry is replayed, whatever its type, so warnings and errors submitted
             // during start-up are not lost.
-            if (this.bufferedMessages.Any())
+            while (this.bufferedMessages.TryDequeue(out Tuple<IVeosBaseMessage, VeosMessageType> item))
             {
-                while (this.bufferedMessages.TryDequeue(out Tuple<IVeosBaseMessage, VeosMessageType> item))
-                {
-                    VeosMessageForwarder.Default.Submit(item.Item1, item.Item2);
-                }
+                VeosMessageForwarder.Default.Submit(item.Item1, item.Item2);
             }
 
             this.ResetBufferedMessages();
