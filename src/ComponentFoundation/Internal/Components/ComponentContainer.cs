@@ -414,12 +414,12 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
             // itself is never put in this queue, because the loop breaks when the next phase would
             // be ShutDown. For StartupCompleted this gives seven phases, Created through
             // StartupCompleted. For ShutDown it gives every phase up to SpecialServicesFinalized.
-            // This relies on the enum's numeric order matching GetNextLifeCyclePhasePhase, because
+            // This relies on the enum's numeric order matching GetNextLifeCyclePhase, because
             // the comparisons use < and >=.
             while (phase <= requiredComponentLifeCyclePhase)
             {
                 transitionQueue.Enqueue(phase);
-                phase = this.GetNextLifeCyclePhasePhase(phase);
+                phase = this.GetNextLifeCyclePhase(phase);
                 if (phase == ComponentLifeCyclePhase.ShutDown)
                 {
                     break;
@@ -768,7 +768,7 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
                     if (reverted)
                     {
                         // In reverted order a component is listed before its dependencies.
-                        // Otherwise it is listed after them, at line 685.
+                        // Otherwise it is listed after them, below.
                         components.Enqueue(item);
                     }
 
@@ -788,7 +788,7 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
             return components;
         }
 
-        private ComponentLifeCyclePhase GetNextLifeCyclePhasePhase(ComponentLifeCyclePhase currentPhase)
+        private ComponentLifeCyclePhase GetNextLifeCyclePhase(ComponentLifeCyclePhase currentPhase)
         {
             switch (currentPhase)
             {
@@ -821,12 +821,12 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
         private ComponentBase GetExistingInstance(Type componentType)
         {
             ComponentBase result = null;
-            foreach (ComponentBase e in this.instantiatedComponentLifeCycles.Keys)
+            foreach (ComponentBase instance in this.instantiatedComponentLifeCycles.Keys)
             {
                 // Only an exact type match counts; subclasses do not match. The first match wins.
-                if (e != null && e.GetType() == componentType)
+                if (instance != null && instance.GetType() == componentType)
                 {
-                    result = e;
+                    result = instance;
                     break;
                 }
             }
@@ -855,9 +855,9 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
             this.componentConsumerMatrix.Clear();
             Assembly[] currentAssemblies =
                 AppDomain.CurrentDomain.GetAssemblies();
-            foreach (Assembly t in currentAssemblies)
+            foreach (Assembly assembly in currentAssemblies)
             {
-                this.ScanAssemblyForImplementations(t);
+                this.ScanAssemblyForImplementations(assembly);
             }
         }
 
