@@ -254,7 +254,7 @@ namespace torneTec.Veos.Components.ComponentFoundation.Base
             // Index 0 throws if the assembly has no Guid attribute; the mutex name is the same for
             // all processes loading this assembly, so the lock spans the whole machine.
             var attribute = (GuidAttribute)Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(GuidAttribute), false).GetValue(0);
-            string mutexId = $"Global\\{{{attribute.Value.ToString()}}}";
+            string mutexId = $"Global\\{{{attribute.Value}}}";
 
             return new Mutex(false, mutexId, out bool _);
         }

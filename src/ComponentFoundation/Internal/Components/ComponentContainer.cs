@@ -102,8 +102,7 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
                 throw new ArgumentException("The given type " + type.FullName + " is not an interface.");
             }
 
-            bool isNew;
-            IComponent result = this.CreateOrGetExistingComponent(type, out isNew);
+            IComponent result = this.CreateOrGetExistingComponent(type, out _);
             if (result == null)
             {
                 string errorMessage = "An implementation for " + type.FullName
@@ -144,14 +143,14 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
                 return default(TComponentInterface);
             }
 
-            if (component is ComponentBase)
+            if (component is ComponentBase componentBase)
             {
-                object part = ((ComponentBase)component).GetComponentPart(typeof(TComponentInterface));
+                object part = componentBase.GetComponentPart(typeof(TComponentInterface));
                 // Returns the part only when the component supplies an object of the requested
                 // type. Anything else falls through to the reported error.
-                if (part is TComponentInterface)
+                if (part is TComponentInterface providedPart)
                 {
-                    return (TComponentInterface)part;
+                    return providedPart;
                 }
             }
 
@@ -643,15 +642,14 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
             this.Initialize();
             // A component type with no entry in the consumer matrix consumes nothing, so its tree
             // is just itself.
-            if ((Type)null != componentType && this.componentConsumerMatrix.ContainsKey(componentType))
+            if (null != componentType && this.componentConsumerMatrix.ContainsKey(componentType))
             {
                 foreach (Type requestedComponent in this.componentConsumerMatrix[componentType])
                 {
                     ComponentBase result = null;
                     try
                     {
-                        bool IsNew;
-                        result = this.CreateOrGetExistingComponent(requestedComponent, out IsNew);
+                        result = this.CreateOrGetExistingComponent(requestedComponent, out _);
                     }
                     catch (Exception ex)
                     {
@@ -681,14 +679,13 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
 
         private void ImportComponentImplementation(Type type)
         {
-            if ((Type)null == type)
+            if (null == type)
             {
                 return;
             }
 
             string assemblyFile = Path.GetFileName(type.Assembly.Location);
-            string assemblyTargetFileName = assemblyFile;
-            assemblyTargetFileName = Path.GetFileNameWithoutExtension(assemblyTargetFileName);
+            string assemblyTargetFileName = Path.GetFileNameWithoutExtension(assemblyFile);
             // The file name is stripped twice, so two trailing dot-parts are removed. For example,
             // "Foo.Interfaces.dll" becomes "Foo.Interfaces" and then "Foo". The implementation
             // assembly searched for is then "Foo.dll", with "FooComponent" as one candidate type
@@ -889,7 +886,7 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
                             foreach (string componentImplementationTypeName in componentImplementationTypeNames)
                             {
                                 Type type = assembly.GetType(componentImplementationTypeName, false);
-                                if ((Type)null != type)
+                                if (null != type)
                                 {
                                     foundTypes.Add(type);
                                 }
@@ -960,7 +957,7 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
 
         private IEnumerable<TAttribute> GetCustomAttributesForType<TAttribute>(Type inspectedType) where TAttribute : Attribute
         {
-            if ((Type)null == inspectedType)
+            if (null == inspectedType)
             {
                 yield break;
             }
@@ -971,9 +968,9 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
             {
                 foreach (object foundAttribute in foundAttributes)
                 {
-                    if (foundAttribute is TAttribute)
+                    if (foundAttribute is TAttribute attribute)
                     {
-                        yield return (TAttribute)foundAttribute;
+                        yield return attribute;
                     }
                 }
             }
@@ -984,7 +981,7 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
             if (this.registeredComponents.ContainsKey(requestedType))
             {
                 Type foundComponent = this.registeredComponents[requestedType];
-                if ((Type)null != foundComponent)
+                if (null != foundComponent)
                 {
                     ComponentBase result = this.GetExistingInstance(foundComponent);
                     if (result == null)
@@ -1032,7 +1029,7 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
             // Only a public parameterless constructor is found; other constructors cause a
             // reported error.
             ConstructorInfo defaultConstructor = targetType.GetConstructor(new Type[0]);
-            if ((ConstructorInfo)null == defaultConstructor)
+            if (null == defaultConstructor)
             {
                 this.errorHandler.ReportError(
                     $"An implementation for {requestedType.FullName} was found, but could not be instantiated due to a missing default constructor.");

@@ -162,31 +162,31 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
         /// </summary>
         private static void HandleSpecificExceptions(Exception exception, StringBuilder buffer)
         {
-            if (exception is AggregateException)
+            if (exception is AggregateException aggregateException)
             {
                 buffer.Append('-', 80).AppendLine();
                 buffer.AppendLine("Aggregated exception contains following errors: ");
-                foreach (Exception innerException in ((AggregateException)exception).InnerExceptions)
+                foreach (Exception innerException in aggregateException.InnerExceptions)
                 {
                     buffer.AppendLine(new string('-', 80));
                     buffer.AppendLine(UnwindException(innerException));
                 }
             }
 
-            if (exception is FileLoadException)
+            if (exception is FileLoadException fileLoadException)
             {
                 buffer.Append('-', 80).AppendLine();
-                buffer.AppendFormat("File {0} could not be loaded due to: ", ((FileLoadException)exception).FileName).AppendLine();
+                buffer.AppendFormat("File {0} could not be loaded due to: ", fileLoadException.FileName).AppendLine();
                 buffer.AppendLine();
-                buffer.AppendLine(((FileLoadException)exception).FusionLog);
+                buffer.AppendLine(fileLoadException.FusionLog);
             }
 
-            if (exception is System.Reflection.ReflectionTypeLoadException)
+            if (exception is System.Reflection.ReflectionTypeLoadException typeLoadException)
             {
                 buffer.Append('-', 80).AppendLine();
                 buffer.AppendLine("Types could not be bound due to: ");
                 buffer.AppendLine();
-                foreach (Exception ex in ((System.Reflection.ReflectionTypeLoadException)exception).LoaderExceptions)
+                foreach (Exception ex in typeLoadException.LoaderExceptions)
                 {
                     buffer.AppendLine(new string('-', 80));
                     buffer.AppendLine(UnwindException(ex));
