@@ -27,10 +27,10 @@ namespace torneTec.Veos.Components.ComponentFoundation.Base
         {
             // Outside a ComponentContainer no system component is created or started; the part is
             // only looked up in the current container.
-            if (this.Container is ComponentContainer system)
+            if (this.Container is ComponentContainer container)
             {
-                IComponent component = system.CreateOrGetExistingComponent<TSystemComponent>();
-                if (!(component is SystemComponentBase subSystem))
+                IComponent component = container.CreateOrGetExistingComponent<TSystemComponent>();
+                if (!(component is SystemComponentBase systemComponent))
                 {
                     // The error is evaluated immediately and so, in ThrowException mode, this
                     // throws instead of returning the default.
@@ -41,7 +41,7 @@ namespace torneTec.Veos.Components.ComponentFoundation.Base
 
                 // Starts the system component before asking the container for its provided part,
                 // so the part returned has gone through start-up.
-                system.StartSystemComponent(subSystem, this.Application);
+                container.StartSystemComponent(systemComponent, this.Application);
             }
 
             return this.Container.GetProvidedComponentPart<TSystemComponent>();
@@ -54,19 +54,19 @@ namespace torneTec.Veos.Components.ComponentFoundation.Base
         /// <typeparam name="TSystemComponent">Specified the type of an interface the caller wants to retrieve an instance of.</typeparam>
         public void DestroySystemComponentInstance<TSystemComponent>()
         {
-            if (this.Container is ComponentContainer system)
+            if (this.Container is ComponentContainer container)
             {
                 // Calls CreateOrGetExistingComponent, so asking to destroy a component never
                 // requested before also creates it.
-                IComponent component = system.CreateOrGetExistingComponent<TSystemComponent>();
-                if (!(component is SystemComponentBase subSystem))
+                IComponent component = container.CreateOrGetExistingComponent<TSystemComponent>();
+                if (!(component is SystemComponentBase systemComponent))
                 {
                     this.Container.ReportError("No implementation for " + typeof(TSystemComponent).FullName);
                     this.Container.EvaluateErrors(this.ComponentContainerControlBehavior);
                     return;
                 }
 
-                system.StopSystemComponent(subSystem);
+                container.StopSystemComponent(systemComponent);
             }
         }
     }

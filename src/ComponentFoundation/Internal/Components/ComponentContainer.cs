@@ -493,11 +493,11 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
             return result;
         }
 
-        private bool TraverseComponentGraph(ComponentLifeCyclePhase requiredComponentLifeCyclePhase, Queue<Tuple<ComponentLifeCyclePhase, ComponentBase>> transitionMarker, ref bool result)
+        private bool TraverseComponentGraph(ComponentLifeCyclePhase requiredComponentLifeCyclePhase, Queue<Tuple<ComponentLifeCyclePhase, ComponentBase>> transitionMarkers, ref bool result)
         {
-            while (transitionMarker.Any())
+            while (transitionMarkers.Any())
             {
-                Tuple<ComponentLifeCyclePhase, ComponentBase> item = transitionMarker.Dequeue();
+                Tuple<ComponentLifeCyclePhase, ComponentBase> item = transitionMarkers.Dequeue();
                 // A marker is skipped when the component is already in exactly that phase. This is
                 // what makes the duplicate markers harmless.
                 if (this.instantiatedComponentLifeCycles[item.Item2] != item.Item1)
@@ -574,7 +574,7 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
             ComponentBase[] componentOrdered,
             IEnumerable<ComponentLifeCyclePhase> lifeCycles)
         {
-            Queue<Tuple<ComponentLifeCyclePhase, ComponentBase>> mark =
+            Queue<Tuple<ComponentLifeCyclePhase, ComponentBase>> markers =
                 new Queue<Tuple<ComponentLifeCyclePhase, ComponentBase>>();
             foreach (ComponentLifeCyclePhase enumTransitionRequest in lifeCycles)
             {
@@ -592,7 +592,7 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
                             case ComponentLifeCyclePhase.SpecialServicesFinalized:
                                 if (componentBase is ISpecialServiceComponent)
                                 {
-                                    mark.Enqueue(
+                                    markers.Enqueue(
                                         new Tuple<ComponentLifeCyclePhase, ComponentBase>(
                                             enumTransitionRequest,
                                             componentBase));
@@ -600,7 +600,7 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
 
                                 break;
                             default:
-                                mark.Enqueue(
+                                markers.Enqueue(
                                     new Tuple<ComponentLifeCyclePhase, ComponentBase>(
                                         enumTransitionRequest,
                                         componentBase));
@@ -610,7 +610,7 @@ namespace torneTec.Veos.Components.ComponentFoundation.Internal.Components
                 }
             }
 
-            return mark;
+            return markers;
         }
 
         private void ConnectApplication(VeosApplication connectedApplication, ComponentBase[] components)
